@@ -305,7 +305,6 @@ public class MathGameManager : MonoBehaviour
         Debug.Log($"Time's Up! The answer was {currentSolution}");
         
         currentStreak = 0;
-        currentProblemCount++; // Count as an answered problem even if time ran out
         currentScore = Mathf.Max(0, currentScore - 2);
         UpdateScoreUI();
         UpdateStreakUI();
