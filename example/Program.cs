@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static class Program
@@ -84,12 +83,13 @@ public static class Program
             if (!child.gameObject.activeInHierarchy) continue;
             Button button = child.GetComponent<Button>();
             TMP_Text text = child.GetComponent<TMP_Text>();
-            if (button) yield return button;
-            else if (text) yield return text;
-            if (!button)
+            if (button)
             {
-                foreach (Component shown in Visible(child)) yield return shown;
+                yield return button;
+                continue;
             }
+            if (text) yield return text;
+            foreach (Component shown in Visible(child)) yield return shown;
         }
     }
 
@@ -123,7 +123,7 @@ public static class Program
         string shown = null;
         for (bool open = true; open; )
         {
-            Thread.Sleep(1000 / Math.Max(1, Application.targetFrameRate));
+            Thread.Sleep(1000 / Application.targetFrameRate);
             PlayerLoop.RunFrame((float)clock.Elapsed.TotalSeconds);
             clock.Restart();
             while (lines.TryDequeue(out string line))
