@@ -95,9 +95,9 @@ public static class Program
 
     static string Label(Button button) => button.transform.GetChild(0).GetComponent<TMP_Text>().text;
 
-    public static string Screen(TMP_Text left = null)
+    public static string Screen(TMP_Text leftOut = null)
     {
-        return string.Join(" | ", Visible(canvas).Where(shown => shown != left)
+        return string.Join(" | ", Visible(canvas).Where(shown => shown != leftOut)
             .Select(shown => shown is Button button ? "[" + Label(button) + "]" : ((TMP_Text)shown).text));
     }
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 // One class, so the tests, which share the stand-in's objects, run one at a time.
