@@ -207,8 +207,8 @@ public class MathGameManager : MonoBehaviour
     void GenerateAnswerOptions(int correctAnswer)
     {
         answerOptions = new List<int> { correctAnswer };
-        // Wrong options count up from 0. When the counter reaches the correct answer, it jumps to
-        // a random value from 0 to 98.
+        // Wrong options count up from 0. When the counter reaches a value already listed, it jumps
+        // to a random unlisted value from 0 to 98.
         int usedSolution = 0;
         int indexToReplace = 0;
         while (answerOptions.Count < 3)
@@ -217,7 +217,7 @@ public class MathGameManager : MonoBehaviour
             // a fixed slot.
             indexToReplace = Random.Range(0, 2);
 
-            if (usedSolution == correctAnswer)
+            while (answerOptions.Contains(usedSolution))
                 usedSolution = Random.Range(0, 99);
 
             answerOptions.Insert(indexToReplace, usedSolution);
