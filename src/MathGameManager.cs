@@ -209,19 +209,19 @@ public class MathGameManager : MonoBehaviour
         answerOptions = new List<int> { correctAnswer };
         // Wrong options count up from 0. When the counter reaches a value already listed, it jumps
         // to a random unlisted value from 0 to 98.
-        int usedSolution = 0;
-        int indexToReplace = 0;
+        int wrongOption = 0;
+        int insertIndex = 0;
         while (answerOptions.Count < 3)
         {
             // Inserting at index 0 or 1 shifts the entries, so the correct answer does not stay in
             // a fixed slot.
-            indexToReplace = Random.Range(0, 2);
+            insertIndex = Random.Range(0, 2);
 
-            while (answerOptions.Contains(usedSolution))
-                usedSolution = Random.Range(0, 99);
+            while (answerOptions.Contains(wrongOption))
+                wrongOption = Random.Range(0, 99);
 
-            answerOptions.Insert(indexToReplace, usedSolution);
-            ++usedSolution;
+            answerOptions.Insert(insertIndex, wrongOption);
+            ++wrongOption;
         }
 
         Debug.Log("Generated answers: " + string.Join(", ", answerOptions));
