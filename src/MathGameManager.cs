@@ -152,10 +152,10 @@ public class MathGameManager : MonoBehaviour
 
             // The split is 40% add, 40% subtract, 10% multiply and 10% divide. A rejected draw
             // repeats the whole loop with new operands.
-            int result = Random.Range(0, 100);
-            if (result < 40) operation = "+";
-            else if (result < 80) operation = "-";
-            else if (result < 90) operation = "*";
+            int operationRoll = Random.Range(0, 100);
+            if (operationRoll < 40) operation = "+";
+            else if (operationRoll < 80) operation = "-";
+            else if (operationRoll < 90) operation = "*";
             else operation = "/";
 
             switch (operation)
