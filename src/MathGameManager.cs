@@ -248,7 +248,7 @@ public class MathGameManager : MonoBehaviour
 
             // The captured copy binds each listener to the value of its own button.
             int capturedOption = option;
-            newButtonObj.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => OnAnswerSelected(capturedOption));
+            newButtonObj.GetComponent<Button>().onClick.AddListener(() => OnAnswerSelected(capturedOption));
         }
         Debug.Log("Answers Displayed Loop");
     }
